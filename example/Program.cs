@@ -6,7 +6,7 @@ using KAcPaescBD;
 using (var client = new KAcPaesc())
 {
     client.Set_Appserver(args[0], args[1]);
-    int result = client.ProgramLogin(new object[] { args[2], args[3] }, out object dataOut, out string error);
+    int result = client.ProgramLogin(new object[] { args[2], args[3] }, out _, out string error);
     Console.WriteLine("login: " + result + " " + error);
     Console.WriteLine("server date: " + client.BuscarFechaServidor());
 }
