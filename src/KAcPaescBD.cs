@@ -552,6 +552,8 @@ namespace KAcPaescBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The channel being replaced is released as Dispose releases it.
+            Dispose();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcPaescWCF>(valueA, valueB).Channel;
         }
 
@@ -560,8 +562,9 @@ namespace KAcPaescBD
         }
 
         /// <summary>
-        /// A faulted channel throws if closed, so it is aborted instead. Closing a healthy channel
-        /// ends the server session, which the contract requires.
+        /// A faulted channel throws if closed, so it is aborted instead, as is one whose Close fails
+        /// on a dropped connection. Closing a healthy channel ends the server session, which the
+        /// contract requires.
         /// </summary>
         public void Dispose()
         {
@@ -573,7 +576,14 @@ namespace KAcPaescBD
                     channel.Abort();
                     return;
                 }
-                channel.Close();
+                try
+                {
+                    channel.Close();
+                }
+                catch (CommunicationException)
+                {
+                    channel.Abort();
+                }
             }
         }
     }

@@ -157,7 +157,7 @@ namespace KAcPaescBD.Tests
         public void ReconnectReplaysTheLoginWhereTheCodeRetries()
         {
             using var retrying = LoggedIn();
-            var plain = LoggedIn();
+            using var plain = LoggedIn();
             server.Stop();
             server.Start();
             Assert.Equal(0, retrying.EjecutarSQL(new object[] { "select 2" }, out object data, out _));
