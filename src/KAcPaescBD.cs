@@ -15,7 +15,7 @@ namespace KAcPaescBD
     [Guid("CEAEC386-4760-4B29-A58E-F450B6692BB0")]
     public interface IKAcPaesc
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(Object p_data_in, out Object p_data_out, out string p_txtError);
         int Generic(Object pDataIN, out Object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -40,8 +40,8 @@ namespace KAcPaescBD
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Shown to the user when the session can no longer be used. The text is prefixed with the
         /// exception type name so the cause stays visible.
@@ -534,7 +534,7 @@ namespace KAcPaescBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // The result goes into g_data_out and g_Txterror, not back to the original caller, so
             // the caller's earlier login output is not replaced.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -548,13 +548,13 @@ namespace KAcPaescBD
         /// Must be called before any other member, because com is null until then. The two values
         /// are kept so that reconnection can build an identical channel.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // The channel being replaced is released as Dispose releases it.
             Dispose();
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcPaescWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKAcPaescWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
