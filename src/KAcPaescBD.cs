@@ -94,7 +94,7 @@ namespace KAcPaescBD
 
             object[] @params;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 @params = (object[])Params;
             }
@@ -437,9 +437,7 @@ namespace KAcPaescBD
             {
                 Object[] datain = (Object[])pDataIN;
 
-                int result = com.GenerarRMT(datain);
-
-                return result;
+                return com.GenerarRMT(datain);
             }
             catch (FaultException e)
             {
@@ -541,7 +539,6 @@ namespace KAcPaescBD
             {
                 throw new COMException(g_Txterror);
             }
-            return;
         }
 
         /// <summary>
